@@ -12,12 +12,12 @@ namespace Bradanex.TrayNotify.Utility.ImageUtil
         /// <summary>
         /// 鼠标经过时的亮度
         /// </summary>
-        public static readonly float SelectLight = 0.2f;
+        public const float SelectLight = 0.2f;
 
         /// <summary>
         /// 平时的亮度
         /// </summary>
-        public static readonly float DefaultLight = 0.1f;
+        public const float DefaultLight = 0.1f;
 
         /// <summary>
         /// 调亮图片，返回副本
