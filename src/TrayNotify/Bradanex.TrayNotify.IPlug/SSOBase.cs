@@ -489,13 +489,13 @@ namespace Bradanex.TrayNotify.IPlug
                     if (encode == null)
                     {
                         result += HttpUtility.UrlEncode(FormUserIdKeys[i])
-                            + "=" + HttpUtility.UrlEncode(UserIds[i])
+                            + "=" + HttpUtility.UrlEncode(i < UserIds.Length ? UserIds[i] : "")
                             + "&";
                     }
                     else
                     {
                         result += HttpUtility.UrlEncode(FormUserIdKeys[i], encode)
-                            + "=" + HttpUtility.UrlEncode(UserIds[i], encode)
+                            + "=" + HttpUtility.UrlEncode(i < UserIds.Length ? UserIds[i] : "", encode)
                             + "&";
                     }
                 }
@@ -507,7 +507,7 @@ namespace Bradanex.TrayNotify.IPlug
                     if (encode == null)
                     {
                         result += HttpUtility.UrlEncode(FormPasswordKeys[i])
-                        + "=" + HttpUtility.UrlEncode(Passwords[i]);
+                        + "=" + HttpUtility.UrlEncode(i < Passwords.Length ? Passwords[i] : "");
                         if (i < FormPasswordKeys.Length - 1)
                         {
                             result += "&";
@@ -516,7 +516,7 @@ namespace Bradanex.TrayNotify.IPlug
                     else
                     {
                         result += HttpUtility.UrlEncode(FormPasswordKeys[i], encode)
-                        + "=" + HttpUtility.UrlEncode(Passwords[i], encode);
+                        + "=" + HttpUtility.UrlEncode(i < Passwords.Length ? Passwords[i] : "", encode);
                         if (i < FormPasswordKeys.Length - 1)
                         {
                             result += "&";

@@ -20,6 +20,10 @@ namespace Bradanex.TrayNotify.Tests
             sso.Password = "secret&&1 2";
             Assert.Equal("lang=zh&user=alice&domain=corp&pass=secret&pin=1+2", sso.GetPostData());
             Assert.Equal("lang=zh&user=alice&domain=corp&pass=secret&pin=1+2", sso.GetPostData(Encoding.UTF8));
+            sso.UserId = "alice";
+            sso.Password = "";
+            Assert.Equal("lang=zh&user=alice&domain=&pass=&pin=", sso.GetPostData());
+            Assert.Equal("lang=zh&user=alice&domain=&pass=&pin=", sso.GetPostData(Encoding.UTF8));
 
             sso.SignCode = "a b";
             sso.MiKey = "k";
