@@ -195,7 +195,7 @@ namespace Bradanex.TrayNotify.IPlug
                 name = name.Substring(0, name.Length - 3).ToLower();
                 if (System.IO.File.Exists(AppDomain.CurrentDomain.BaseDirectory + "template\\sso\\" + name + ".png"))
                 {
-                    _image = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "template\\sso\\" + name + ".png");
+                    _image = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "template\\sso\\" + name + ".png");
                     _loginButton.Image = _image;
                     
                     _imageMove = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "template\\sso\\" + name + "_move.png");
@@ -204,15 +204,15 @@ namespace Bradanex.TrayNotify.IPlug
                     LoginButton.Enabled = false;
                     LoginButton.MouseMove += (o, e) =>
                     {
-                        LoginButton.Image = (Image)BackgroundProcess.LightIMG(_image, BackgroundProcess.SelectLight);
+                        LoginButton.Image = BackgroundProcess.LightIMG(_image, BackgroundProcess.SelectLight);
                         if (imageBackground != null)
-                            LoginButton.BackgroundImage = (Image)BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.SelectLight);
+                            LoginButton.BackgroundImage = BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.SelectLight);
                     };
                     LoginButton.MouseLeave += (o, e) =>
                     {
                         _loginButton.Image = _image;
                         if (imageBackground != null)
-                            _loginButton.BackgroundImage = (Image)BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
+                            _loginButton.BackgroundImage = BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
                     };
                     _loginButton.Paint += new PaintEventHandler((o, e) =>
                     {
@@ -238,15 +238,15 @@ namespace Bradanex.TrayNotify.IPlug
                 };
                 _lblName.MouseMove += (o, e) =>
                 {
-                    LoginButton.Image = (Image)BackgroundProcess.LightIMG(_image, BackgroundProcess.SelectLight);
+                    LoginButton.Image = BackgroundProcess.LightIMG(_image, BackgroundProcess.SelectLight);
                     if (imageBackground != null)
-                        LoginButton.BackgroundImage = (Image)BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.SelectLight);
+                        LoginButton.BackgroundImage = BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.SelectLight);
                 };
                 _lblName.MouseLeave += (o, e) =>
                 {
                     _loginButton.Image = _image;
                     if (imageBackground != null)
-                        _loginButton.BackgroundImage = (Image)BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
+                        _loginButton.BackgroundImage = BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
                 };
 
                 _loginButton.Controls.Add(_lblName);
@@ -273,7 +273,7 @@ namespace Bradanex.TrayNotify.IPlug
         /// </summary>
         public void LoginFault()
         {
-            _loginButton.Image = (Image)BackgroundProcess.ColorGray(_image);
+            _loginButton.Image = BackgroundProcess.ColorGray(_image);
             _loginButton.BackGroundColor = Color.Black;
 
             float[] factor = { 0.8f };
@@ -539,11 +539,11 @@ namespace Bradanex.TrayNotify.IPlug
 
         private void SetBacground()
         {
-            LoginButton.BackgroundImage = (Image)BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
+            LoginButton.BackgroundImage = BackgroundProcess.LightIMG(imageBackground, BackgroundProcess.DefaultLight);
             if (State != SSOState.登录正常)
-                _loginButton.Image = (Image)BackgroundProcess.ColorGray(_image);
+                _loginButton.Image = BackgroundProcess.ColorGray(_image);
             else
-                _loginButton.Image = (Image)BackgroundProcess.LightIMG(_image, BackgroundProcess.DefaultLight);
+                _loginButton.Image = BackgroundProcess.LightIMG(_image, BackgroundProcess.DefaultLight);
         }
 
         public void SetPicture(Image picBacground)
